@@ -19,6 +19,7 @@ namespace WelviVio.HVAC
         {
             Text = "相邻矩形风管对齐";
             FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new System.Drawing.Size(260, 150);
             cmbModel.Items.AddRange(new object[] { "顶底齐", "中心齐" });
             cmbModel.SelectedIndex = 0;
