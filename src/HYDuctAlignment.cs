@@ -214,8 +214,11 @@ namespace WelviVio.HVAC
                     // connecting ducts.
                     if (angle == (Math.PI / 2))
                     {
-                        ConnectMepEblowFittingForAngle(new List<MEPCurve> { allpipe00, allpipe01 }, angle, doc);
-                        ConnectMepEblowFittingForAngle(new List<MEPCurve> { thepipe0, thepipe1 }, angle, doc);
+                        // A joint that fails is thrown to the catch, which tells the user and rolls back.
+                        if (!ConnectMepEblowFittingForAngle(new List<MEPCurve> { allpipe00, allpipe01 }, angle, doc) || !ConnectMepEblowFittingForAngle(new List<MEPCurve> { thepipe0, thepipe1 }, angle, doc))
+                        {
+                            throw new Exception("风管弯头连接失败");
+                        }
                     }
                     else
                     {

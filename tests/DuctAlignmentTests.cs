@@ -97,16 +97,17 @@ public class DuctAlignmentTests
     }
 
     [Theory]
-    [InlineData(Model, "顶底齐", 2, 30, 0, "", "相邻矩风管对齐操作已取消")]
-    [InlineData("duct 0 0 0 20 0 0 1 1;duct 20 0 0 20 20 0 1 1", "顶底齐", 2, 20, 10, "10 0 3\n", "矩形风管不平行，同水平面仅能根据鸭蛋方式居中对齐")]
-    [InlineData(Model, "中心齐", 1, 15, 0, "", null)]
-    [InlineData(Model, "中心齐", 2, 40, 0, "", "The given point is not on the duct curve.")]
-    public async Task StoppedAlignmentShowsWhyAndLeavesTheModelAsItWas(string model, string mode, int id2, double x2, double y2, string input, string message)
+    [InlineData(Model, "顶底齐", 2, 30, 0, "", 45, "相邻矩风管对齐操作已取消")]
+    [InlineData("duct 0 0 0 20 0 0 1 1;duct 20 0 0 20 20 0 1 1", "顶底齐", 2, 20, 10, "10 0 3\n", 45, "矩形风管不平行，同水平面仅能根据鸭蛋方式居中对齐")]
+    [InlineData(Model, "中心齐", 1, 15, 0, "", 45, null)]
+    [InlineData(Model, "中心齐", 2, 40, 0, "", 45, "The given point is not on the duct curve.")]
+    [InlineData(Model, "顶底齐", 2, 30, 0, "20 0 0\n", 90, "风管弯头连接失败")]
+    public async Task StoppedAlignmentShowsWhyAndLeavesTheModelAsItWas(string model, string mode, int id2, double x2, double y2, string input, int angle, string message)
     {
         Document doc = Load(model);
         string before = Program.Describe(doc);
         Task<string> shown = message == null ? Task.FromResult<string>(null) : Answer(form => form.Close());
-        Align(doc, 1, new XYZ(10, 0, 0), id2, new XYZ(x2, y2, 0), 1, Math.PI / 4, mode, input);
+        Align(doc, 1, new XYZ(10, 0, 0), id2, new XYZ(x2, y2, 0), 1, angle * Math.PI / 180, mode, input);
         Assert.Equal(message, await shown);
         Assert.Equal(before, Program.Describe(doc));
     }
