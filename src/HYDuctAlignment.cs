@@ -10,7 +10,6 @@ using WelviVio.Controls;
 using System.Linq;
 using WelviVio.Revit.HYOutDataClass;
 using WelviVio.Jig.Base.BaseClass.JigBaseClass;
-using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Structure;
@@ -34,7 +33,6 @@ namespace WelviVio.HVAC
         /// <param name="distance">偏移距离</param>
         /// <param name="angle">对齐方式下的鸭蛋角度</param>
         /// <param name="model">顶底齐|中心齐</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void NewPipePIANYI(Duct pipe, XYZ xyz1, Duct pipe2, XYZ xyz2, double distance, double angle, String model)
         {
             Document doc = pipe.Document;
@@ -285,7 +283,6 @@ namespace WelviVio.HVAC
         /// <param name="dEblowAngle">弯头角度</param>
         /// <param name="doc">文档</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ConnectMepEblowFittingForAngle(List<MEPCurve> lstMepCv, double dEblowAngle, Document doc)
         {
             //*********************初始化变量区***********
@@ -401,7 +398,6 @@ namespace WelviVio.HVAC
         /// <param name="mepElem">MEP构件</param>
         /// <param name="pt">指定点</param>
         /// <param name="dMinDis">最小距离</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Connector GetNearPointConnector(MEPCurve mepElem, XYZ pt, out double dMinDis)
         {
             // For null input, distance -1 marks that there is no result. With no connectors, the
@@ -441,7 +437,6 @@ namespace WelviVio.HVAC
         /// </summary>
         /// <param name="e"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private XYZ getDirectionK(Curve e, bool dataFromProduction = true)
         {
             XYZ k = XYZ.Zero;
