@@ -31,12 +31,10 @@ public class DuctAlignmentTests
         {
             Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.IsHandleCreated && f.Visible);
             if (form == null) continue;
-            return (string)form.Invoke(new Func<string>(() =>
-            {
-                var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text;
-                act(form);
-                return text;
-            }));
+            var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text;
+            // Mono can take an answer while it still shows the box, before the modal loop waits; another then ends the loop.
+            for (int j = 0; j < 100 && form.Modal; j++, Thread.Sleep(100)) form.BeginInvoke(act, form);
+            return text;
         }
         return null;
     });
@@ -108,7 +106,7 @@ public class DuctAlignmentTests
         string before = Program.Describe(doc);
         Task<string> shown = message == null ? Task.FromResult<string>(null) : Answer(form => form.Close());
         Align(doc, 1, new XYZ(10, 0, 0), id2, new XYZ(x2, y2, 0), 1, angle * Math.PI / 180, mode, input);
-        Assert.Equal(message, await shown);
+        Assert.Equal(message, await shown.ConfigureAwait(false));
         Assert.Equal(before, Program.Describe(doc));
     }
 
@@ -127,7 +125,7 @@ public class DuctAlignmentTests
         });
         string message = "";
         Result result = new HYDuctAlignmentCmd().Execute(new ExternalCommandData(new UIApplication(new UIDocument(doc))), ref message, new ElementSet());
-        Assert.Equal("相邻矩形风管对齐", await title);
+        Assert.Equal("相邻矩形风管对齐", await title.ConfigureAwait(false));
         Assert.Equal(Result.Succeeded, result);
         AssertHas(doc,
             "Duct 6: (13.46, 0.00, -2.00) (20.00, 0.00, -2.00) -> 2 5 11",
