@@ -113,11 +113,11 @@ namespace WelviVio.HVAC
 
                             if (distance > 0)
                             {
-                                zhuzfxiang = new XYZ(0, 0, 1);
+                                zhuzfxiang = XYZ.BasisZ;
                             }
                             else
                             {
-                                zhuzfxiang = new XYZ(0, 0, -1);
+                                zhuzfxiang = -XYZ.BasisZ;
                             }
                         }
                     }
@@ -127,11 +127,11 @@ namespace WelviVio.HVAC
                         {
                             if (distance > 0)
                             {
-                                zhuzfxiang = new XYZ(0, 0, 1);
+                                zhuzfxiang = XYZ.BasisZ;
                             }
                             else
                             {
-                                zhuzfxiang = new XYZ(0, 0, -1);
+                                zhuzfxiang = -XYZ.BasisZ;
                             }
                         }
                         else
@@ -346,7 +346,7 @@ namespace WelviVio.HVAC
                 MEPCurve copyCurve =
                     doc.GetElement(
                         ElementTransformUtils.CopyElement(doc, mepBeDependOn.Id,
-                            new XYZ(0, 0, 0)).First()) as MEPCurve;
+                            XYZ.Zero).First()) as MEPCurve;
                 LocationCurve copyCurveLocation = copyCurve.Location as LocationCurve;
                 copyCurveLocation.Curve = Line.CreateBound(tempEndPt,
                     tempEndPt + oriVec.Multiply(copyCurveLocation.Curve.Length));
