@@ -437,7 +437,7 @@ namespace WelviVio.HVAC
         /// </summary>
         /// <param name="e"></param>
         /// <returns></returns>
-        private XYZ getDirectionK(Curve e, bool dataFromProduction = true)
+        private XYZ getDirectionK(Curve e, bool isUpward = true)
         {
             XYZ k = XYZ.Zero;
             XYZ endpoint1 = e.GetEndPoint(0);
@@ -450,12 +450,12 @@ namespace WelviVio.HVAC
             XYZ endpoint = new XYZ(endpoint2.X, endpoint2.Y, 0);
             XYZ directionFromEnd = (endpoint - startpoint).Normalize();
             //旋转变换
-            XYZ reurn = Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2).OfVector(directionFromEnd);
-            XYZ cross = reurn.CrossProduct(direction);
+            XYZ sideDirection = Transform.CreateRotation(XYZ.BasisZ, Math.PI / 2).OfVector(directionFromEnd);
+            XYZ cross = sideDirection.CrossProduct(direction);
             // The normal is flipped so that it points toward +Z. The flag reverses this choice.
-            if (cross.AngleOnPlaneTo(XYZ.BasisZ, reurn) < Math.PI / 2)
+            if (cross.AngleOnPlaneTo(XYZ.BasisZ, sideDirection) < Math.PI / 2)
             {
-                if (dataFromProduction)
+                if (isUpward)
                 {
                     k = cross;
                 }
@@ -466,7 +466,7 @@ namespace WelviVio.HVAC
             }
             else
             {
-                if (dataFromProduction)
+                if (isUpward)
                 {
                     k = -cross;
                 }
