@@ -182,9 +182,6 @@ namespace WelviVio.HVAC
                         thepipe0 = allpipe2.ElementAt(1);
                         thepipe1 = allpipe2.ElementAt(0);
                     }
-                    List<ElementId> connonlist = new List<ElementId>();
-                    connonlist.Add(allpipe01.Id);
-                    connonlist.Add(thepipe1.Id);
 
                     HYPiping<Duct> hyp = new HYPiping<Duct>(thepipe0);
                     // The move length is the user distance plus the height of thepipe0. For
@@ -229,11 +226,6 @@ namespace WelviVio.HVAC
                         //生成的第二根管道叫做newpipe1
                         newpipe1 = HYRevitTools.NewDuct(thepipe0, closetpoint2, endp1);
                         doc.Regenerate();
-                        //移动位置之后的第一根管道
-                        HYPiping<Duct> pys = new HYPiping<Duct>(allpipe01);
-                        //移动位置之后的第二根管道
-                        HYPiping<Duct> pyst = new HYPiping<Duct>(thepipe1);
-                        HYDuctConnect hy = new HYDuctConnect();
                         doc.Regenerate();
 
 
@@ -305,7 +297,6 @@ namespace WelviVio.HVAC
                 XYZ tempEndPt = null;
                 XYZ tempClosetPt = null;
                 LocationCurve curveBeDependOn = mepBeDependOn.Location as LocationCurve;
-                LocationCurve targetCurve = secondpipe.Location as LocationCurve;
                 XYZ secEndPt0 = curveBeDependOn.Curve.GetEndPoint(0);
                 XYZ secEndPt1 = curveBeDependOn.Curve.GetEndPoint(1);
                 double dis0 = secEndPt0.DistanceTo(connPoint);
@@ -358,11 +349,6 @@ namespace WelviVio.HVAC
                 double twoVecAngle = oriVec.AngleOnPlaneTo(oriCVec, rotateAxis.Direction);
                 ElementTransformUtils.RotateElement(doc, copyCurve.Id, rotateAxis, twoVecAngle);
                 copyCurveLocation.Curve = Line.CreateBound(curOffset, tempEndPt);
-                //宽度偏移
-
-                XYZ itVec = originPt - curOffset;
-                XYZ secDir1 = targetCurve.Curve.GetEndPoint(0);
-                XYZ secDir = (targetCurve.Curve.GetEndPoint(1) - secDir1).Normalize();
                 doc.Regenerate();
 
                 double distanceMin = 0;

@@ -1,9 +1,0 @@
-namespace WelviVio.HVAC
-{
-    /// <summary>
-    /// 风管连接
-    /// </summary>
-    public class HYDuctConnect
-    {
-    }
-}
