@@ -226,7 +226,6 @@ namespace WelviVio.HVAC
                         //生成的第二根管道叫做newpipe1
                         newpipe1 = HYRevitTools.NewDuct(thepipe0, closetpoint2, endp1);
                         doc.Regenerate();
-                        doc.Regenerate();
 
 
                         // The order matters: each CreateKneeFitting joins consecutive segments, so
